@@ -299,7 +299,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             dataGridView.AllowUserToAddRows = false;
             dataGridView.BackgroundColor = System.Drawing.Color.White;
             dataGridView.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            dataGridView.RowTemplate.Height = 17;
+            dataGridView.RowTemplate.Height = 18;
             dataGridView.ShowCellToolTips = false;
             dataGridView.AllowUserToDeleteRows = false;
 

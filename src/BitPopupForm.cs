@@ -80,13 +80,13 @@ namespace MELSALIO.FXM.VariableEditor.UI
             textSize.Text = size.ToString( CultureInfo.InvariantCulture );
             textComment.Text = bitVariableInfo.Comment;
 
-            // Input pages, real or not, use "I" in the proposed name and every other page type
+            // Input pages, byte or bit, use "I" in the proposed name and every other page type
             // uses "Q".
-            var iX = ((pageType == VariablePageType.Input) || (pageType == VariablePageType.InputReal)) ? "I" : "Q";
+            var iX = ((pageType == VariablePageType.Input) || (pageType == VariablePageType.InputBit)) ? "I" : "Q";
 
             switch (Action)
             {
-                case ActionIds.ContainerAdd:
+                case ActionIds.Add:
                 {
                     textOffset.Enabled = false;
                     textSize.Enabled = false;
@@ -99,7 +99,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     Text = _nlsProvider.GetNlsString("VARIABLE_EDITOR_FORM_TITLE_BIT_POPUP_ADD");
                     break;
                 }
-                case ActionIds.ItemEditor:
+                case ActionIds.Modify:
                 {
                     textOffset.Enabled = false;
                     textSize.Enabled = false;
@@ -147,7 +147,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             // An empty name leaves the dialog open with no result and nothing added.
             if (textName.Text == "")
                 return;
-            if (Action == ActionIds.ContainerAdd)
+            if (Action == ActionIds.Add)
             {
                 // The size box is parsed again on every pass, and text that is not a whole number
                 // throws here. A size of 0 adds nothing but still closes with OK.

@@ -358,7 +358,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             dataGridView.AllowUserToAddRows = false;
             dataGridView.BackgroundColor = Color.White;
             dataGridView.BorderStyle = BorderStyle.Fixed3D;
-            dataGridView.RowTemplate.Height = 17;
+            dataGridView.RowTemplate.Height = 18;
             dataGridView.ShowCellToolTips = false;
             dataGridView.AllowUserToDeleteRows = false;
 

@@ -171,10 +171,13 @@ namespace MELSALIO.FXM.VariableEditor.UI
             {           
                 var tabPageTitle = GetTabPageTitle(variablePageInfo.PageType);
                 // The page type is kept in Tag so that RefreshVariables can find the tab again by
-                // type instead of by index.
+                // type instead of by index. The page starts at the tab control's size, since a list
+                // control first laid out in the small default size of a new TabPage keeps its grid
+                // over its buttons under Mono.
                 var tabPage = new TabPage(tabPageTitle)
                 {
-                    Tag = variablePageInfo.PageType
+                    Tag = variablePageInfo.PageType,
+                    Size = internalTabControl.DisplayRectangle.Size
                 };
                 
                 if (variablePageInfo.PageType == VariablePageType.Input
@@ -391,6 +394,34 @@ namespace MELSALIO.FXM.VariableEditor.UI
         {
             PageInfo = variablePageInfo;
             Action = action;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Variable help request event args
+    /// </summary>
+    public class VariableHelpRequestEventArgs : EventArgs
+    {
+        #region Public Properties
+
+        /// <summary>
+        /// help context id
+        /// </summary>
+        public string HelpContextId { get; private set; }
+
+        #endregion
+
+        #region Public Constructors
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="helpContextId"></param>
+        public VariableHelpRequestEventArgs(string helpContextId)
+        {
+            HelpContextId = helpContextId;
         }
 
         #endregion

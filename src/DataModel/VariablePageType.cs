@@ -1,0 +1,10 @@
+namespace MELSALIO.FXM.VariableEditor.DataModel
+{
+    public enum VariablePageType
+    {
+        Input,
+        Output,
+        InputBit,
+        OutputBit
+    }
+}
