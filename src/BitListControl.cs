@@ -47,8 +47,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
             _privateDialogEnabled = false;
             _readonly = false;
             _nlsProvider = nlsProvider;
-            // The popup is created here, so it takes VariableNameValidator as it stands now; a
-            // validator set after construction does not reach it.
+            // The popup is created here; VariableNameValidator reaches it in
+            // InitializeDatagridViewData.
             InitializeControls();
             pictureBoxState.Image = Resource.modifiedFlag;
             pictureBoxState.Visible = false;
@@ -273,7 +273,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
         public void InitializeControls()
         {
-            // The validator is copied now, while the property is still unset during construction.
+            // The validator is still unset during construction; InitializeDatagridViewData copies it
+            // again.
             _frmBitPopup = new BitPopupForm(_nlsProvider) { VariableNameValidator = VariableNameValidator };
             _frmBitPopup.HelpRequestEvent += HandleHelpRequestEvent;
 
@@ -321,6 +322,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             _displayVariableListBinding.DataSource = _displayVariableList;
             dataGridView.DataSource = _displayVariableListBinding;
             _frmBitPopup.HelpContextId = HelpContextIdOfPopupBox;
+            _frmBitPopup.VariableNameValidator = VariableNameValidator;
             SetupDataGridProperties();
             UpdateButtonsState();
         }

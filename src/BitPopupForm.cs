@@ -144,8 +144,11 @@ namespace MELSALIO.FXM.VariableEditor.UI
         #region Event Handlers - Button
         private void BtnOkOnClick(object sender, EventArgs eventArgs)
         {
-            // An empty name leaves the dialog open with no result and nothing added.
+            // An empty name, or one the host's validator refuses, leaves the dialog open with no
+            // result and nothing added.
             if (textName.Text == "")
+                return;
+            if (VariableNameValidator != null && !VariableNameValidator.IsNameValid(textName.Text))
                 return;
             if (Action == ActionIds.Add)
             {

@@ -325,8 +325,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
             pictureBoxStateForDefaultRootName.Visible = false;
 
             // The popup copies VariableNameValidator and HelpContextIdOfPopupBox at construction,
-            // when both are usually still unset. HelpContextId is copied again in
-            // InitializeDatagridViewData, but the validator is not.
+            // when both are usually still unset. Both are copied again in
+            // InitializeDatagridViewData.
             _frmNumericPopup = new NumericPopupForm(_nlsProvider)
             {
                 VariableNameValidator = VariableNameValidator,
@@ -403,6 +403,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             _displayVariableListBinding.DataSource = _displayVariableList;
             dataGridView.DataSource = _displayVariableListBinding;
             _frmNumericPopup.HelpContextId = HelpContextIdOfPopupBox;
+            _frmNumericPopup.VariableNameValidator = VariableNameValidator;
 
             SetupDataGridProperties();
             UpdateButtonsState();
@@ -630,9 +631,10 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     {
                         for (var size = 0u; size < VarTypesAndSize.VarTypeAndSizeMap[variableInfo.Type]; size++)
                         {
-                            // The first record of the variable array is used to create
-                            // a 'this is variable array header'.
-                            var arrayIndex = (int)(variableInfo.Offset - firstOffset + size) - 1;
+                            // Element arrayCount starts arrayCount type sizes after the
+                            // variable's own row.
+                            var arrayIndex = (int)(variableInfo.Offset - firstOffset
+                                + arrayCount * VarTypesAndSize.VarTypeAndSizeMap[variableInfo.Type] + size);
                             _displayVariableList[arrayIndex].Id = variableInfo.Id;
                             _displayVariableList[arrayIndex].ItemImage = _iconList.Images[VariableImageKeyHelper.GetImageKey(variableInfo, size)];
                             _displayVariableList[arrayIndex].Type = variableInfo.Type;

@@ -49,7 +49,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                 {
                     EditorHost.Find<ComboBox>(dialog, "comboType").SelectedItem = VarTypes.Dint;
                     EditorHost.Press(dialog, "btnOK");
-                    stayedOpen = dialog.Visible;
+                    stayedOpen = dialog.DialogResult == DialogResult.None;
                     EditorHost.Press(dialog, "btnCancel");
                 });
                 Assert.True(stayedOpen);
@@ -159,12 +159,44 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                     {
                         EditorHost.Type(dialog, "textName", "");
                         EditorHost.Press(dialog, "btnOK");
-                        stayedOpen = dialog.Visible;
+                        stayedOpen = dialog.DialogResult == DialogResult.None;
                         EditorHost.Press(dialog, "btnCancel");
                     });
                     Assert.True(stayedOpen);
                 }
                 Assert.Empty(host.Changes);
+            }
+        }
+
+        private sealed class NoSpacesValidator : IVariableNameValidator
+        {
+            public bool IsNameValid(string variableName)
+            {
+                return !variableName.Contains(" ");
+            }
+        }
+
+        [Fact]
+        public void HostValidatorKeepsEitherPopupOpenOnARefusedName()
+        {
+            using (var host = new EditorHost(validator: new NoSpacesValidator()).Show(EditorHost.Pages()))
+            {
+                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                {
+                    var page = host.Page(pageType);
+                    EditorHost.Select(page, 3);
+                    var stayedOpen = false;
+                    EditorHost.Click(page, "btnAdd", dialog =>
+                    {
+                        EditorHost.Type(dialog, "textName", "bad name");
+                        EditorHost.Press(dialog, "btnOK");
+                        stayedOpen = dialog.DialogResult == DialogResult.None;
+                        EditorHost.Type(dialog, "textName", "good_name");
+                        EditorHost.Press(dialog, "btnOK");
+                    });
+                    Assert.True(stayedOpen);
+                }
+                Assert.Equal(new[] { ActionIds.AddItem, ActionIds.Add }, host.Changes.Select(change => change.Action).ToArray());
             }
         }
 

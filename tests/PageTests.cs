@@ -64,6 +64,24 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         }
 
         [Fact]
+        public void ArrayElementsFollowEachOtherFromTheArraysRow()
+        {
+            var pages = EditorHost.Pages();
+            pages[0].Variables = new List<VariableInfo>
+            {
+                new VariableInfo { Id = "0", Name = "levels", Comment = "mm", Type = VarTypes.Int, Offset = 0, ArrayCount = 2 },
+                new VariableInfo { Id = "4", Name = "flags", Type = VarTypes.Byte, Offset = 4, ArrayCount = 3 },
+            };
+            using (var host = new EditorHost().Show(pages))
+            {
+                var grid = EditorHost.Select(host.Page(VariablePageType.Input));
+                Assert.Equal(new object[] { "0", "0", "0", "0", "4", "4", "4", "" }, Column(grid, "Id"));
+                Assert.Equal(new object[] { "[0]levels", null, "[1]", null, "[0]flags", "[1]", "[2]", null }, Column(grid, "Name"));
+                Assert.Equal("mm", grid.Rows[0].Cells["Comment"].Value);
+            }
+        }
+
+        [Fact]
         public void ReadonlyTurnsBothPagesOffUntilCleared()
         {
             using (var host = new EditorHost().Show(EditorHost.Pages()))
