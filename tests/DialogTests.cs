@@ -48,8 +48,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                 EditorHost.Click(page, "btnAdd", dialog =>
                 {
                     EditorHost.Find<ComboBox>(dialog, "comboType").SelectedItem = VarTypes.Dint;
-                    EditorHost.Press(dialog, "btnOK");
-                    stayedOpen = dialog.DialogResult == DialogResult.None;
+                    stayedOpen = EditorHost.OkKeepsOpen(dialog);
                     EditorHost.Press(dialog, "btnCancel");
                 });
                 Assert.True(stayedOpen);
@@ -150,7 +149,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         {
             using (var host = new EditorHost().Show(EditorHost.Pages()))
             {
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 3);
@@ -158,8 +157,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                     EditorHost.Click(page, "btnAdd", dialog =>
                     {
                         EditorHost.Type(dialog, "textName", "");
-                        EditorHost.Press(dialog, "btnOK");
-                        stayedOpen = dialog.DialogResult == DialogResult.None;
+                        stayedOpen = EditorHost.OkKeepsOpen(dialog);
                         EditorHost.Press(dialog, "btnCancel");
                     });
                     Assert.True(stayedOpen);
@@ -181,7 +179,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         {
             using (var host = new EditorHost(validator: new NoSpacesValidator()).Show(EditorHost.Pages()))
             {
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 3);
@@ -189,8 +187,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                     EditorHost.Click(page, "btnAdd", dialog =>
                     {
                         EditorHost.Type(dialog, "textName", "bad name");
-                        EditorHost.Press(dialog, "btnOK");
-                        stayedOpen = dialog.DialogResult == DialogResult.None;
+                        stayedOpen = EditorHost.OkKeepsOpen(dialog);
                         EditorHost.Type(dialog, "textName", "good_name");
                         EditorHost.Press(dialog, "btnOK");
                     });
@@ -205,7 +202,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         {
             using (var host = new EditorHost().Show(EditorHost.Pages()))
             {
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 3);

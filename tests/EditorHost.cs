@@ -133,9 +133,24 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// A byte page and a bit page, for the rules both kinds of page share.
+        /// </summary>
+        public static readonly VariablePageType[] BothPageKinds = { VariablePageType.Input, VariablePageType.InputBit };
+
         public static void Press(Form dialog, string button)
         {
             Find<Button>(dialog, button).PerformClick();
+        }
+
+        /// <summary>
+        /// Presses OK and tells whether the dialog refused to close, which leaves DialogResult
+        /// at None.
+        /// </summary>
+        public static bool OkKeepsOpen(Form dialog)
+        {
+            Press(dialog, "btnOK");
+            return dialog.DialogResult == DialogResult.None;
         }
 
         public static string Text(Control parent, string box)

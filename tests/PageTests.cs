@@ -87,7 +87,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
             using (var host = new EditorHost().Show(EditorHost.Pages()))
             {
                 host.Editor.Readonly = true;
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 1);
@@ -95,7 +95,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                 }
 
                 host.Editor.Readonly = false;
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 1);
@@ -109,7 +109,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         {
             using (var host = new EditorHost(privateDialogEnabled: false).Show(EditorHost.Pages()))
             {
-                foreach (var pageType in new[] { VariablePageType.Input, VariablePageType.InputBit })
+                foreach (var pageType in EditorHost.BothPageKinds)
                 {
                     var page = host.Page(pageType);
                     EditorHost.Select(page, 3);
