@@ -554,8 +554,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
         }
 
         /// <summary>
-        /// The new variable starts at the selected row with the lowest offset; with equal offsets
-        /// the last such row enumerated sets the position.
+        /// The new variable starts at the selected row with the lowest bit: the lowest offset, then
+        /// the lowest position, whatever the order of SelectedRows.
         /// </summary>
         private void BtnAddOnClick(object sender, EventArgs eventArgs)
         {
@@ -563,20 +563,18 @@ namespace MELSALIO.FXM.VariableEditor.UI
             // buttons.
             btnAdd.Enabled = false;
             var offsetMin = uint.Parse(dataGridView.SelectedRows[0].Cells["Offset"].Value.ToString());
-
-            var dataGridViewRow = dataGridView.SelectedRows[0];
+            var position = uint.Parse(dataGridView.SelectedRows[0].Cells["Position"].Value.ToString());
 
             foreach (DataGridViewRow row in dataGridView.SelectedRows)
             {
                 var offsetTemp = uint.Parse(row.Cells["Offset"].Value.ToString());
-                if (offsetMin >= offsetTemp)
+                var positionTemp = uint.Parse(row.Cells["Position"].Value.ToString());
+                if (offsetMin > offsetTemp || (offsetMin == offsetTemp && position > positionTemp))
                 {
                     offsetMin = offsetTemp;
-                    dataGridViewRow = row;
+                    position = positionTemp;
                 }
             }
-
-            var position = uint.Parse(dataGridViewRow.Cells["Position"].Value.ToString());
 
             var variableInfo = new BitVariableInfo
                 {

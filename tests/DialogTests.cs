@@ -99,7 +99,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
             using (var host = new EditorHost().Show(pages))
             {
                 var page = host.Page(VariablePageType.InputBit);
-                EditorHost.Select(page, 6, 7, 8);
+                EditorHost.Select(page, 8, 7, 6);
                 string[] shown = null;
                 EditorHost.Click(page, "btnAdd", dialog =>
                 {
