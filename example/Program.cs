@@ -111,7 +111,7 @@ namespace MELSALIO.FXM.VariableEditor.Example
             Controls.Add(_editor);
 
             _editor.InitializeVariablePages(_pages);
-            _editor.RefreshVariables(_pages.Select(ForDisplay).ToList());
+            _editor.RefreshVariables(_pages);
         }
 
         private static VariablePageInfo Page(VariablePageType pageType, uint totalSize, string rootName, params VariableInfo[] variables)
@@ -162,36 +162,7 @@ namespace MELSALIO.FXM.VariableEditor.Example
             }
             page.Modified = true;
             page.VariablesModified = true;
-            _editor.RefreshVariables(_pages.Select(ForDisplay).ToList());
-        }
-
-        /// <summary>
-        /// The list controls count rows from the first variable they are given, so each page is
-        /// handed over sorted by offset and starting at its first byte, with a free entry there
-        /// when no variable of its own stands at offset 0.
-        /// </summary>
-        private static VariablePageInfo ForDisplay(VariablePageInfo page)
-        {
-            var bitPage = page.PageType == VariablePageType.InputBit || page.PageType == VariablePageType.OutputBit;
-            var variables = page.Variables
-                .OrderBy(variable => variable.Offset)
-                .ThenBy(variable => variable is BitVariableInfo ? ((BitVariableInfo)variable).Position : 0)
-                .ToList();
-            if (variables.Count == 0 || variables[0].Offset != 0)
-            {
-                variables.Insert(0, bitPage
-                    ? new BitVariableInfo { Id = string.Empty, Type = VarTypes.Free }
-                    : new VariableInfo { Id = string.Empty, Type = VarTypes.Free });
-            }
-            return new VariablePageInfo
-            {
-                PageType = page.PageType,
-                TotalSize = page.TotalSize,
-                DefaultRootName = page.DefaultRootName,
-                VariablesModified = page.VariablesModified,
-                Modified = page.Modified,
-                Variables = variables
-            };
+            _editor.RefreshVariables(_pages);
         }
     }
 }

@@ -493,32 +493,22 @@ namespace MELSALIO.FXM.VariableEditor.UI
         }
 
         /// <summary>
-        /// Offsets are rebased on the first bit variable seen, so the variable list must start at
-        /// the lowest offset or the index goes negative.
+        /// Each bit variable goes to the row of its own bit, whatever the order of the list.
         /// </summary>
         private void UpdateDataGridViewData()
         {
-            var newOffsetDefine = false;
-            uint offsetMin = 0;
             foreach (var variable in _variablePageInfo.Variables)
             {
                 var bitVariable = variable as BitVariableInfo;
                 if (bitVariable != null)
                 {
-                    if (false == newOffsetDefine)
-                    {
-                        newOffsetDefine = true;
-                        offsetMin = variable.Offset;
-                    }
-                    // Example: offsetMin 10, variable at offset 12 bit 3 gives index (12-10)*8+3 =
-                    // 19.
-                    var index = (int)((variable.Offset - offsetMin) * 8 + bitVariable.Position);
+                    // Example: a variable at offset 2 bit 3 gives index 2*8+3 = 19.
+                    var index = (int)(variable.Offset * 8 + bitVariable.Position);
                     _displayVariableList[index].ItemImage = Resource.bit.ToBitmap();
                     _displayVariableList[index].Id = bitVariable.Id;
                     _displayVariableList[index].Name = bitVariable.Name;
                     _displayVariableList[index].Comment = bitVariable.Comment;
-                    // The grid shows offsets relative to offsetMin, not the stored absolute ones.
-                    _displayVariableList[index].Offset = variable.Offset - offsetMin;
+                    _displayVariableList[index].Offset = variable.Offset;
                     _displayVariableList[index].Position = bitVariable.Position;
                 }
             }

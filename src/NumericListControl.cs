@@ -586,31 +586,19 @@ namespace MELSALIO.FXM.VariableEditor.UI
         /// </summary>
         private void UpdateDataGridViewData()
         {
-            var firstOffset = 0u;
-            var validateFirstOffset = true;
+            // Row n is the page's byte at offset n, so the variables may come in any order.
             foreach (var variableInfo in _variablePageInfo.Variables)
             {
-                // the offset of the first variable is the base of the display list
-                if (validateFirstOffset)
-                {
-                    // The base is taken from the first variable in list order, not the smallest
-                    // offset. Index math further down only holds if Variables is sorted by offset
-                    // and begins at the first byte of the page.
-                    firstOffset = variableInfo.Offset;
-                    validateFirstOffset = false;
-                }
-
                 if (variableInfo.ArrayCount == 0)
                 {
                     //single variable
                     for (var size = 0u; size < VarTypesAndSize.VarTypeAndSizeMap[variableInfo.Type]; size++)
                     {
-                        // Row index is the offset relative to the first variable plus the byte
-                        // within the variable. Example: the first variable at offset 100 and a
-                        // DWORD at 104 fill rows 4 to 7. The rows come from
+                        // Row index is the offset plus the byte within the variable. Example: a
+                        // DWORD at 4 fills rows 4 to 7. The rows come from
                         // InitializeDataGridDataSource, so an offset plus size reaching TotalSize
                         // or more throws ArgumentOutOfRangeException.
-                        var arrayIndex = (int)(variableInfo.Offset - firstOffset + size);
+                        var arrayIndex = (int)(variableInfo.Offset + size);
                         _displayVariableList[arrayIndex].Id = variableInfo.Id;
                         _displayVariableList[arrayIndex].ItemImage = _iconList.Images[VariableImageKeyHelper.GetImageKey(variableInfo, size)];
                         _displayVariableList[arrayIndex].Type = variableInfo.Type;
@@ -633,7 +621,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                         {
                             // Element arrayCount starts arrayCount type sizes after the
                             // variable's own row.
-                            var arrayIndex = (int)(variableInfo.Offset - firstOffset
+                            var arrayIndex = (int)(variableInfo.Offset
                                 + arrayCount * VarTypesAndSize.VarTypeAndSizeMap[variableInfo.Type] + size);
                             _displayVariableList[arrayIndex].Id = variableInfo.Id;
                             _displayVariableList[arrayIndex].ItemImage = _iconList.Images[VariableImageKeyHelper.GetImageKey(variableInfo, size)];

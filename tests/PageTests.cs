@@ -38,6 +38,9 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         {
             var pages = EditorHost.Pages();
             pages[1].Modified = true;
+            // Unsorted, so that each page's first variable stands above offset 0.
+            pages[0].Variables.Reverse();
+            pages[1].Variables.Reverse();
             using (var host = new EditorHost().Show(pages))
             {
                 var bytePage = host.Page(VariablePageType.Input);
@@ -57,6 +60,7 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
                 Assert.Equal(new[] { 1, 10 }, Enumerable.Range(0, 16).Where(row => (string)ids[row] != ""));
                 Assert.Equal("door", bitGrid.Rows[1].Cells["Name"].Value);
                 Assert.Equal("lamp", bitGrid.Rows[10].Cells["Name"].Value);
+                Assert.Equal(1u, bitGrid.Rows[10].Cells["Offset"].Value);
                 Assert.Equal("Bits", EditorHost.Text(bitPage, "textNameRoot"));
 
                 Assert.Equal(new[] { "", "ModifiedFlag", "" }, host.Tabs.TabPages.Cast<TabPage>().Select(tab => tab.ImageKey ?? ""));
