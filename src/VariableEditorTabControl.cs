@@ -128,9 +128,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     return;
                 }
 
-                // Only pages already built are updated. Pages built later by
-                // InitializeVariablePages get PrivateDialogEnabled and the help ids, but not this
-                // flag, so set Readonly again after rebuilding the pages.
+                // Pages built later by InitializeVariablePages take the flag when they are created.
                 foreach (KeyValuePair<VariablePageType, IVariableList> pair in _variablePageControlsMap)
                 {
                     pair.Value.Readonly = _readonly;
@@ -193,6 +191,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                         PageType = variablePageInfo.PageType,
                         VariableNameValidator = VariableNameValidator,
                         PrivateDialogEnabled = PrivateDialogEnabled,
+                        Readonly = _readonly,
                         HelpContextIdOfPopupBox = VariableHelpContextId
                     };
                     
@@ -220,6 +219,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                         PageType = variablePageInfo.PageType,
                         VariableNameValidator = VariableNameValidator,
                         PrivateDialogEnabled = PrivateDialogEnabled,
+                        Readonly = _readonly,
                         HelpContextIdOfPopupBox = BitVariableHelpContextId
                     };
 

@@ -88,22 +88,24 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
         [Fact]
         public void ReadonlyTurnsBothPagesOffUntilCleared()
         {
-            using (var host = new EditorHost().Show(EditorHost.Pages()))
+            var buttonsAndBox = new[] { "btnAdd", "btnDel", "btnEdit", "textNameRoot" };
+            using (var host = new EditorHost())
             {
-                host.Editor.Readonly = true;
-                foreach (var pageType in EditorHost.BothPageKinds)
+                // The first pass sets Readonly before the pages are built, the others on built pages.
+                foreach (var isReadonly in new[] { true, false, true })
                 {
-                    var page = host.Page(pageType);
-                    EditorHost.Select(page, 1);
-                    Assert.DoesNotContain(new[] { "btnAdd", "btnDel", "btnEdit", "textNameRoot" }, name => EditorHost.Find<Control>(page, name).Enabled);
-                }
-
-                host.Editor.Readonly = false;
-                foreach (var pageType in EditorHost.BothPageKinds)
-                {
-                    var page = host.Page(pageType);
-                    EditorHost.Select(page, 1);
-                    Assert.Equal(new[] { false, true, true, true }, new[] { "btnAdd", "btnDel", "btnEdit", "textNameRoot" }.Select(name => EditorHost.Find<Control>(page, name).Enabled));
+                    host.Editor.Readonly = isReadonly;
+                    if (host.Tabs.TabCount == 0)
+                    {
+                        host.Show(EditorHost.Pages());
+                    }
+                    foreach (var pageType in EditorHost.BothPageKinds)
+                    {
+                        var page = host.Page(pageType);
+                        EditorHost.Select(page, 1);
+                        Assert.Equal(isReadonly ? new[] { false, false, false, false } : new[] { false, true, true, true },
+                            buttonsAndBox.Select(name => EditorHost.Find<Control>(page, name).Enabled));
+                    }
                 }
             }
         }
