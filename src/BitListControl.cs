@@ -675,8 +675,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
             if (_privateDialogEnabled)
             {
                 btnEdit.Enabled = dataGridView.SelectedRows.Count == 1 && selectedLinesContainsVariable;
-                // Add needs a selection made only of empty bits.
-                btnAdd.Enabled = !selectedLinesContainsVariable;
+                // Add needs at least one selected row, all of them empty bits.
+                btnAdd.Enabled = !selectedLinesContainsVariable && dataGridView.SelectedRows.Count > 0;
             }
             btnDel.Enabled = selectedLinesContainsVariable;
         }

@@ -99,6 +99,8 @@ namespace MELSALIO.FXM.VariableEditor.UI.Tests
             using (var host = new EditorHost().Show(pages))
             {
                 var page = host.Page(VariablePageType.InputBit);
+                EditorHost.Select(page);
+                Assert.False(EditorHost.Find<Button>(page, "btnAdd").Enabled);
                 EditorHost.Select(page, 8, 7, 6);
                 string[] shown = null;
                 EditorHost.Click(page, "btnAdd", dialog =>
