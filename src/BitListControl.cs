@@ -150,6 +150,10 @@ namespace MELSALIO.FXM.VariableEditor.UI
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                _frmBitPopup.Dispose();
+            }
             base.Dispose(disposing);
         }
          

@@ -173,6 +173,11 @@ namespace MELSALIO.FXM.VariableEditor.UI
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                _frmNumericPopup.Dispose();
+                _iconList.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using MELSALIO.FXM.VariableEditor.DataModel;
 using MELSALIO.FXM.VariableEditor.UI.Properties;
@@ -157,10 +158,12 @@ namespace MELSALIO.FXM.VariableEditor.UI
         public void InitializeVariablePages(List<VariablePageInfo> variablePages)
         {
             // Rebuilding starts from empty so that a second call does not throw on Dictionary.Add
-            // for a page type that is already mapped. The old list controls are removed with their
-            // tab pages, but their event subscriptions are not undone here.
+            // for a page type that is already mapped. The old tab pages are disposed with their
+            // list controls.
             _variablePageControlsMap.Clear();
+            var oldTabPages = internalTabControl.TabPages.Cast<TabPage>().ToList();
             internalTabControl.TabPages.Clear();
+            oldTabPages.ForEach(tabPage => tabPage.Dispose());
 
             // A null list throws here. Page types other than the four handled below get no tab and
             // no map entry, so RefreshVariables skips them. The same page type twice in one list
@@ -319,11 +322,15 @@ namespace MELSALIO.FXM.VariableEditor.UI
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
-            // The image list made in the constructor is not part of components, so it is not
-            // disposed here.
+            // The image list made in the constructor is not part of components, so it is disposed
+            // on its own.
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing && internalTabControl.ImageList != null)
+            {
+                internalTabControl.ImageList.Dispose();
             }
             base.Dispose(disposing);
         }
