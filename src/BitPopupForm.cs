@@ -23,7 +23,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
         #region Variables
 
-        private readonly System.Collections.Generic.List<BitVariableInfo> _bitVariables;
+        private readonly List<BitVariableInfo> _bitVariables;
         private BitVariableInfo _originalBitVariable;
         private readonly INlsProvider _nlsProvider;
         private System.ComponentModel.IContainer components;
@@ -51,7 +51,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             btnCancel.Click += BtnCancelOnClick;
             btnOK.Click += BtnOkOnClick;
             btnHelp.Click += BtnHelpOnClick;
-            _bitVariables = new System.Collections.Generic.List<BitVariableInfo>();
+            _bitVariables = new List<BitVariableInfo>();
             _nlsProvider = nlsProvider;
             labelOffset.Text= nlsProvider.GetNlsString( "VARIABLE_EDITOR_LABEL_START_OFFSET" );
             labelPosition.Text = nlsProvider.GetNlsString("VARIABLE_EDITOR_LABEL_POSITION");
@@ -82,7 +82,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
             // Input pages, byte or bit, use "I" in the proposed name and every other page type
             // uses "Q".
-            var iX = ((pageType == VariablePageType.Input) || (pageType == VariablePageType.InputBit)) ? "I" : "Q";
+            var areaLetter = ((pageType == VariablePageType.Input) || (pageType == VariablePageType.InputBit)) ? "I" : "Q";
 
             switch (Action)
             {
@@ -95,7 +95,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     textPosition.Enabled = false;
                     // Only add mode proposes a name built from the root name. Position stays
                     // disabled here but is editable in edit mode.
-                    textName.Text = rootName + "_" + iX + "X";
+                    textName.Text = rootName + "_" + areaLetter + "X";
                     Text = _nlsProvider.GetNlsString("VARIABLE_EDITOR_FORM_TITLE_BIT_POPUP_ADD");
                     break;
                 }
@@ -117,7 +117,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
         /// Holds the bit variables made by OK and is empty until OK succeeds. The caller gets the
         /// live list, not a copy.
         /// </summary>
-        public System.Collections.Generic.List<BitVariableInfo> GetFormData()
+        public List<BitVariableInfo> GetFormData()
         {
             return _bitVariables;
         }
@@ -138,7 +138,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
         private void BtnHelpOnClick(object sender, EventArgs e)
         {
-            (HelpRequestEvent)?.Invoke(sender, new VariableHelpRequestEventArgs(HelpContextId));
+            HelpRequestEvent?.Invoke(sender, new VariableHelpRequestEventArgs(HelpContextId));
         }
 
         #region Event Handlers - Button
@@ -158,17 +158,16 @@ namespace MELSALIO.FXM.VariableEditor.UI
                 {
                     // Positions past 7 carry into the following bytes. Example: start offset 2,
                     // position 6, i = 3 gives (6+3)/8 = 1, so offset 3 and position 9 % 8 = 1.
-                    uint offset = uint.Parse(textOffset.Text) + (uint)(_originalBitVariable.Position + i) / 8;
-                    uint position = (uint)(_originalBitVariable.Position + i) % 8;
-                    BitVariableInfo tmpVariable = new BitVariableInfo
+                    uint offset = uint.Parse(textOffset.Text) + (_originalBitVariable.Position + i) / 8;
+                    uint position = (_originalBitVariable.Position + i) % 8;
+                    _bitVariables.Add(new BitVariableInfo
                         {
                             Type = VarTypes.BIT,
                             Offset = offset,
                             Position = position,
                             Name = textName.Text + (offset * 8 + position).ToString( CultureInfo.InvariantCulture ),
                             Comment = textComment.Text
-                        };
-                    _bitVariables.Add(tmpVariable);
+                        });
                 }
             }
             else

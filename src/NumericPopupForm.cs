@@ -129,7 +129,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
         private void BtnHelpOnClick(object sender, EventArgs e)
         {
-            (HelpRequestEvent)?.Invoke(sender, new VariableHelpRequestEventArgs(HelpContextId));
+            HelpRequestEvent?.Invoke(sender, new VariableHelpRequestEventArgs(HelpContextId));
         }
 
         #region Event Handlers - Button
