@@ -331,11 +331,11 @@ namespace MELSALIO.FXM.VariableEditor.UI
             UpdateButtonsState();
         }
 
-        private void HandleHelpRequestEvent(object sender, VariableHelpRequestEventArgs eventargs)
+        private void HandleHelpRequestEvent(object sender, VariableHelpRequestEventArgs eventArgs)
         {
             if (DisplayOnlineHelpEvent != null)
             {
-                DisplayOnlineHelpEvent(sender, eventargs);
+                DisplayOnlineHelpEvent(sender, eventArgs);
             }
         }
         private void BitListControl_Load(object sender, EventArgs e)
@@ -373,14 +373,14 @@ namespace MELSALIO.FXM.VariableEditor.UI
             {
                 // The event carries only the page type and the new root name, not the variable
                 // list.
-                var tmpDefaultNameRoot = new VariablePageInfo
+                var newPage = new VariablePageInfo
                 {
                     PageType = _variablePageInfo.PageType,
                     DefaultRootName = new VariableRootName { RootName = textNameRoot.Text }
                 };
                 // Raised without a null check, so a handler must be attached before the root name
                 // box is edited.
-                DataChangedEvent(this, new VariableDataChangedEventArgs(tmpDefaultNameRoot, ActionIds.ModifyRootName));
+                DataChangedEvent(this, new VariableDataChangedEventArgs(newPage, ActionIds.ModifyRootName));
             }
         }
 
@@ -477,7 +477,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             if (dataGridView.Columns.Contains("Name"))
             {
                 dataGridView.Columns["Name"].HeaderText = _nlsProvider.GetNlsString("VARIABLE_EDITOR_COLUMN_HEADER_NAME");
-                dataGridView.Columns["Name"].Width = dataGridView.Width / 3; ;
+                dataGridView.Columns["Name"].Width = dataGridView.Width / 3;
                 dataGridView.Columns["Name"].DisplayIndex = 3;
             }
             if (dataGridView.Columns.Contains("Comment"))
@@ -561,12 +561,12 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
             foreach (DataGridViewRow row in dataGridView.SelectedRows)
             {
-                var offsetTemp = uint.Parse(row.Cells["Offset"].Value.ToString());
-                var positionTemp = uint.Parse(row.Cells["Position"].Value.ToString());
-                if (offsetMin > offsetTemp || (offsetMin == offsetTemp && position > positionTemp))
+                var rowOffset = uint.Parse(row.Cells["Offset"].Value.ToString());
+                var rowPosition = uint.Parse(row.Cells["Position"].Value.ToString());
+                if (offsetMin > rowOffset || (offsetMin == rowOffset && position > rowPosition))
                 {
-                    offsetMin = offsetTemp;
-                    position = positionTemp;
+                    offsetMin = rowOffset;
+                    position = rowPosition;
                 }
             }
 
@@ -602,23 +602,22 @@ namespace MELSALIO.FXM.VariableEditor.UI
         private void BtnDelOnClick(object sender, EventArgs eventArgs)
         {
             btnEdit.Enabled = false;
-            var stringSet = new List<string>();
-            var variableInfoSet = new List<BitVariableInfo>();
-            const string emptyString = "";
+            var varIds = new List<string>();
+            var variableInfoList = new List<BitVariableInfo>();
 
             foreach (DataGridViewRow dataGridViewRow in dataGridView.SelectedRows)
             {
-                if (dataGridViewRow.Cells["Id"].Value.ToString() == emptyString)
+                if (dataGridViewRow.Cells["Id"].Value.ToString() == string.Empty)
                 {
                     continue;
                 }
 
                 var id = dataGridViewRow.Cells["Id"].Value.ToString();
                 
-                if (!stringSet.Contains(id))
+                if (!varIds.Contains(id))
                 {
-                    stringSet.Add(id);
-                    variableInfoSet.Add(new BitVariableInfo
+                    varIds.Add(id);
+                    variableInfoList.Add(new BitVariableInfo
                                                 {
                                                     Id = id
                                                 });
@@ -627,9 +626,9 @@ namespace MELSALIO.FXM.VariableEditor.UI
 
             // With nothing to delete no event is raised and focus and button states are just
             // restored.
-            if (variableInfoSet.Count > 0)
+            if (variableInfoList.Count > 0)
             {
-                RaiseDataChangedEvent(variableInfoSet, ActionIds.Delete);
+                RaiseDataChangedEvent(variableInfoList, ActionIds.Delete);
             }
             else
             {
@@ -645,18 +644,18 @@ namespace MELSALIO.FXM.VariableEditor.UI
         /// </summary>
         private void RaiseDataChangedEvent(IEnumerable<BitVariableInfo> bitVariables, ActionIds action)
         {
-            var tmpBitVariables = new VariablePageInfo
+            var newPage = new VariablePageInfo
             {
                 Variables = new List<VariableInfo>()
             };
 
             foreach (var bitVariable in bitVariables)
             {
-                tmpBitVariables.Variables.Add(bitVariable);
+                newPage.Variables.Add(bitVariable);
             }
-            tmpBitVariables.PageType = _variablePageInfo.PageType;
+            newPage.PageType = _variablePageInfo.PageType;
 
-            DataChangedEvent(this, new VariableDataChangedEventArgs(tmpBitVariables, action));
+            DataChangedEvent(this, new VariableDataChangedEventArgs(newPage, action));
         }
 
         private void HandleDataGridViewSelectionChanged(object sender, EventArgs eventArgs)
