@@ -414,12 +414,12 @@ namespace MELSALIO.FXM.VariableEditor.UI
             UpdateButtonsState();
         }
 
-        private void HandleHelpRequestEvent(object sender, VariableHelpRequestEventArgs eventargs)
+        private void HandleHelpRequestEvent(object sender, VariableHelpRequestEventArgs eventArgs)
         {
             var handler = DisplayOnlineHelpEvent;
             if (handler != null)
             {
-                handler(sender, eventargs);
+                handler(sender, eventArgs);
             }
         }
 
@@ -702,8 +702,8 @@ namespace MELSALIO.FXM.VariableEditor.UI
             var offset = uint.Parse(dataGridView.SelectedRows[0].Cells["Offset"].Value.ToString());
             foreach (DataGridViewRow row in dataGridView.SelectedRows)
             {
-                var rowoff = uint.Parse(row.Cells["Offset"].Value.ToString());
-                if (offset >= rowoff) offset = rowoff;
+                var rowOffset = uint.Parse(row.Cells["Offset"].Value.ToString());
+                if (offset >= rowOffset) offset = rowOffset;
             }
 
             var variableInfo = new VariableInfo { Offset = offset, Name = textNameRoot.Text };
@@ -736,7 +736,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
             btnDel.Enabled = false;
 
             var varIds = new List<string>();
-            var variableInfolist = new List<VariableInfo>();
+            var variableInfoList = new List<VariableInfo>();
 
             foreach (DataGridViewRow dataGridViewRow in dataGridView.SelectedRows)
             {
@@ -751,15 +751,14 @@ namespace MELSALIO.FXM.VariableEditor.UI
                 if (!varIds.Contains(paramId))
                 {
                     varIds.Add(paramId);
-                    var varInfo = new VariableInfo {Id = paramId};
-                    variableInfolist.Add(varInfo);
+                    variableInfoList.Add(new VariableInfo {Id = paramId});
                 }
             }
 
             // remove the item
-            if (variableInfolist.Count > 0)
+            if (variableInfoList.Count > 0)
             {
-                RaiseDataChangedEvent(variableInfolist, ActionIds.DeleteItem);
+                RaiseDataChangedEvent(variableInfoList, ActionIds.DeleteItem);
             }
             else
             {
@@ -804,7 +803,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                 return;
             }
 
-            var selectedlinesContainsVariables = SelectedLinesContainsVariables();
+            var selectedLinesContainsVariables = SelectedLinesContainsVariables();
             var selectedLinesOnlyContainsOneVariable = SelectedLinesOnlyContainsOneVariable();
 
             if (PrivateDialogEnabled)
@@ -812,10 +811,10 @@ namespace MELSALIO.FXM.VariableEditor.UI
                 btnEdit.Enabled = selectedLinesOnlyContainsOneVariable;
                 // Add needs at least one selected row, and every selected row must be free, so a
                 // new variable can never overlap an existing one.
-                btnAdd.Enabled = !selectedlinesContainsVariables && dataGridView.SelectedRows.Count > 0;
+                btnAdd.Enabled = !selectedLinesContainsVariables && dataGridView.SelectedRows.Count > 0;
             }
 
-            btnDel.Enabled = selectedlinesContainsVariables;
+            btnDel.Enabled = selectedLinesContainsVariables;
         }
 
         /// <summary>
