@@ -187,7 +187,7 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     // NlsProvider, the validator, PrivateDialogEnabled and the help id are copied
                     // at creation time. Setting those properties later does not reach pages that
                     // already exist.
-                    var nlControl = new NumericListControl(NlsProvider)
+                    var numericControl = new NumericListControl(NlsProvider)
                     {
                         Dock = DockStyle.Fill,
                         TotalSize = variablePageInfo.TotalSize,
@@ -200,15 +200,15 @@ namespace MELSALIO.FXM.VariableEditor.UI
                     
                     // The grid is filled after the initializer has set TotalSize and PageType,
                     // which the control presumably sizes its rows from.
-                    nlControl.InitializeDatagridViewData();
-                    nlControl.DataChangedEvent += HandleDataChangedEvent;
-                    nlControl.DisplayOnlineHelpEvent += HandleDisplayOnlineHelp;
+                    numericControl.InitializeDatagridViewData();
+                    numericControl.DataChangedEvent += HandleDataChangedEvent;
+                    numericControl.DisplayOnlineHelpEvent += HandleDisplayOnlineHelp;
 
-                    tabPage.Controls.Add(nlControl);
+                    tabPage.Controls.Add(numericControl);
                     // Tabs are added in the order of the input list, so that order decides the tab
                     // order on screen.
                     internalTabControl.TabPages.Add(tabPage);
-                    _variablePageControlsMap.Add(variablePageInfo.PageType, nlControl);
+                    _variablePageControlsMap.Add(variablePageInfo.PageType, numericControl);
                 }
                 else if (variablePageInfo.PageType == VariablePageType.InputBit
                     || variablePageInfo.PageType == VariablePageType.OutputBit)
